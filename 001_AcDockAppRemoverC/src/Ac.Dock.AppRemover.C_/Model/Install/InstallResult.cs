@@ -1,0 +1,10 @@
+namespace Ac.Dock.AppRemover.Model
+{
+  public enum InstallResult
+  {
+    Undefined,
+    Completed,
+    Failed,
+    Canceled,
+  }
+}
