@@ -202,7 +202,7 @@ namespace Ac.Dock.AppRemover.Controllers
                 try
                 {
                   _key.DeleteSubKeyTree(rootSubKey);
-                  rootSubKey = "";
+                  rootSubKey = _key.OpenSubKey(rootSubKey) == null ? "" : rootSubKey;
                   // Wthout RootKey break the loop
                   break;
                 }
