@@ -1,7 +1,6 @@
-using Tallenex.Dock.AppRemover.Model;
-using Tallenex.Dock.AppRemover.Utils;
+using Ac.Dock.AppRemover.Model;
+using Ac.Dock.AppRemover.Utils;
 using Selnotia.MsiAppInstaller.Models;
-using Selnotia.Utilities.GraphTasks.Common;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
 using System;

@@ -1,4 +1,4 @@
-using Tallenex.Dock.AppRemover.Model;
+using Ac.Dock.AppRemover.Model;
 
 namespace Selnotia.MsiAppInstaller
 {

@@ -74,7 +74,7 @@ namespace Selnotia.MsiAppInstaller.Services
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "Version", app.Version.ToString());
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "Status", app.Status.ToString());
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "AppCommerceType", app.AppCommerceType.ToString());
-            RegistryUtils.CreateUpdateValueKey(appGuidKey, "AppConfiguration", app.AppLocation);
+            RegistryUtils.CreateUpdateValueKey(appGuidKey, "AppConfiguration", app.AppConfigLocation);
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "AssemblyName", app.AssemblyName);
 
             if (app.Groups != null)

@@ -1,0 +1,8 @@
+namespace Selnotia.Dock.Api.Model.Apps
+{
+    public enum AppCommercialType
+    {
+        Commercial,
+        Free
+    }
+}

@@ -1,0 +1,7 @@
+namespace Selnotia.Dock.Api.Model.Apps
+{
+    public enum ToolGroup
+    {
+        Unknown
+    }
+}
