@@ -47,6 +47,8 @@ namespace Selnotia.MsiAppInstaller.Models
 
                 InstallToolsFromList(session, directory);
             }
+
+            SetVisibleInFavoritesAndRibbonMenu(session, directory);
         }
 
         /// <summary>

@@ -42,6 +42,9 @@ namespace Selnotia.MsiAppInstaller.Models
                 {
                     session?.Log($"TOOlS4BIM DOCK : Configuration file directory : {dir}");
 
+                    DockConfiguration?.SetDockAppearanceAndBehaviourSettings(session);
+                    DockConfiguration?.SetNetworkLicensePathAndRegister(session);
+
                     DockAppOptions?.ProceedDockAppOptions(session, dir);
 
                     if (DockAppOptions == null && DockConfiguration == null)

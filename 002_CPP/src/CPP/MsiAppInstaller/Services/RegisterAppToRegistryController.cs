@@ -123,7 +123,7 @@ namespace Selnotia.MsiAppInstaller.Services
                         {
                             try
                             {
-                                RegistryKey appOpenKey = pathToKeys.OpenSubKey(appGuid);
+                                RegistryKey appOpenKey = pathToKeys.OpenSubKey(appGuid, true);
                                 string appName = RegistryUtils.RetrieveRegisterValue(appOpenKey, "AppName");
 
                                 if (!String.IsNullOrWhiteSpace(appName))
