@@ -65,7 +65,7 @@ namespace Selnotia.MsiAppInstaller
         {
             OptionsController.RetrieveOptionsFromRegister(session);
             string[] msiFiles = Directory.GetFiles(session["SourceDir"], "*.msi")
-                .Where(file => Path.GetFullPath(file) != Path.GetFullPath(session["OriginalDatabase"])).ToArray();
+                .Where(file => Path.GetFileName(file) != Path.GetFileName(session["OriginalDatabase"])).ToArray();
             AppInstallerFromConfig.InstallAppsFromFolder(session, msiFiles);
             return ActionResult.Success;
         }
