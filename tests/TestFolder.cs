@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Ac.Dock.AppRemover.Controllers;
 using Ac.Dock.AppRemover.Utils;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
@@ -12,7 +13,7 @@ namespace Tools4Bim.Tests
 {
   /// <summary>
   /// A new temporary folder for each test, no Ixvira keys in the registry before and after it,
-  /// and what the test writes to standard output (the installer's log)
+  /// the ApplicationData folder in it, and what the test writes to standard output (the installer's log)
   /// </summary>
   public abstract class TestFolder : IDisposable
   {
@@ -25,6 +26,15 @@ namespace Tools4Bim.Tests
       Dispose();
       Directory.CreateDirectory(Root);
       Console.SetOut(Log);
+      Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+    }
+
+    /// <summary>
+    /// Runs Ac.Dock.AppRemover.exe's Main with the arguments
+    /// </summary>
+    protected static void RunAppRemover(params string[] args)
+    {
+      typeof(UninstallAppController).Assembly.EntryPoint.Invoke(null, new object[] { args });
     }
 
     /// <summary>

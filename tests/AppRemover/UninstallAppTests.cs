@@ -11,11 +11,6 @@ namespace Tools4Bim.Tests.AppRemover
 {
   public class UninstallAppTests : TestFolder
   {
-    private static void RunAppRemover(params string[] args)
-    {
-      typeof(UninstallAppController).Assembly.EntryPoint.Invoke(null, new object[] { args });
-    }
-
     private string WriteInfoAndRegistry(string appFolder)
     {
       string _emptyRoot = Directory.CreateDirectory(Path.Combine(Root, "empty", "sub")).Parent.FullName;

@@ -63,11 +63,6 @@ namespace Tools4Bim.Tests.MsiAppInstaller
 
     public class AppStoreTests : TestFolder, IClassFixture<AppStoreServer>
     {
-        public AppStoreTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
-        }
-
         [Fact]
         public void InstallAppsFromMsiNameInstallsTheAppsThatTheKeySelects()
         {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Ac.Dock.AppRemover.Controllers;
 using Ac.Dock.AppRemover.Model;
 using Ac.Dock.AppRemover.Model.Install;
 using Ac.Dock.AppRemover.Utils;
@@ -16,11 +15,6 @@ namespace Tools4Bim.Tests.MsiAppInstaller
     {
         private const string FirstGuid = "11111111-1111-1111-1111-111111111111";
         private const string SecondGuid = "22222222-2222-2222-2222-222222222222";
-
-        public InstallAppsTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
-        }
 
         private string AppFolder(string appName)
         {
@@ -63,7 +57,7 @@ namespace Tools4Bim.Tests.MsiAppInstaller
             Assert.Equal("False", DockValue(RegistryHive.CurrentUser, "StoreTabVisible"));
             Assert.Equal("Auto", DockValue(RegistryHive.CurrentUser, "UpdateSettings"));
 
-            typeof(UninstallAppController).Assembly.EntryPoint.Invoke(null, new object[] { new[] { AppFolder("First App") } });
+            RunAppRemover(AppFolder("First App"));
 
             Assert.Null(AppValue(FirstGuid, "AppName"));
             Assert.Equal("Second App", AppValue(SecondGuid, "AppName"));
