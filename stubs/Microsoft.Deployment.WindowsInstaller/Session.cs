@@ -24,7 +24,6 @@ namespace Microsoft.Deployment.WindowsInstaller
         public string this[string property]
         {
             get { return properties.TryGetValue(property, out var value) ? value : ""; }
-            set { properties[property] = value; }
         }
 
         /// <summary>
