@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using Ac.Dock.AppRemover.Utils;
 using Microsoft.Win32;
 using Selnotia.Dock.Api.Model.Apps;
@@ -15,7 +17,7 @@ namespace Tools4Bim.Tests.MsiAppInstaller
 {
     /// <summary>
     /// The app store stand-in, started on a free port with a catalogue of two apps for Revit 2018 (key KEY1)
-    /// and one for Revit 2019, and set as the default proxy
+    /// and one for Revit 2019, and set as the default proxy; its certificate is trusted
     /// </summary>
     public sealed class AppStoreServer : IDisposable
     {
@@ -30,11 +32,11 @@ namespace Tools4Bim.Tests.MsiAppInstaller
             TestMsi.Build(Path.Combine(Catalogue, "apps"), "Second App", SecondGuid);
             File.WriteAllText(Path.Combine(Catalogue, "store.xml"), @"<AppStoreSource><AppsForRevit>
   <AvailableApps RevitVersion=""2018""><Apps>
-    <AppDescription Keys=""KEY1""><AppShortName>First</AppShortName><AppName>First App</AppName><InstallerUrl>http://appstore.example/apps/FirstApp.msi</InstallerUrl></AppDescription>
-    <AppDescription Keys=""KEY1 KEY2""><AppShortName>Second</AppShortName><AppName>Second App</AppName><InstallerUrl>http://appstore.example/apps/SecondApp.msi</InstallerUrl></AppDescription>
+    <AppDescription Keys=""KEY1""><AppShortName>First</AppShortName><AppName>First App</AppName><InstallerUrl>https://appstore.example/apps/FirstApp.msi</InstallerUrl></AppDescription>
+    <AppDescription Keys=""KEY1 KEY2""><AppShortName>Second</AppShortName><AppName>Second App</AppName><InstallerUrl>https://appstore.example/apps/SecondApp.msi</InstallerUrl></AppDescription>
   </Apps></AvailableApps>
   <AvailableApps RevitVersion=""2019""><Apps>
-    <AppDescription Keys=""KEY3""><AppShortName>Third</AppShortName><InstallerUrl>http://appstore.example/apps/ThirdApp.msi</InstallerUrl></AppDescription>
+    <AppDescription Keys=""KEY3""><AppShortName>Third</AppShortName><InstallerUrl>https://appstore.example/apps/ThirdApp.msi</InstallerUrl></AppDescription>
   </Apps></AvailableApps>
 </AppsForRevit></AppStoreSource>");
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Catalogue, "2014")).FullName, "t4rAppSourceNewDock.xml"), $@"<AppStoreSource><AppsForRevit>
@@ -52,10 +54,14 @@ namespace Tools4Bim.Tests.MsiAppInstaller
             server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {port} \"{Catalogue}\"") { UseShellExecute = false, RedirectStandardOutput = true });
             server.StandardOutput.ReadLine();
             WebRequest.DefaultWebProxy = new WebProxy($"http://127.0.0.1:{port}");
+            var storeCertificate = new X509Certificate2(Path.Combine(Path.GetDirectoryName(exe), "appstore.crt"));
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None ||
+                errors == SslPolicyErrors.RemoteCertificateChainErrors && certificate.GetCertHashString() == storeCertificate.GetCertHashString();
         }
 
         public void Dispose()
         {
+            ServicePointManager.ServerCertificateValidationCallback = null;
             server.Kill();
             Directory.Delete(Catalogue, true);
         }
@@ -92,7 +98,7 @@ namespace Tools4Bim.Tests.MsiAppInstaller
         {
             AvailableApps apps = AppStoreSource.GetAvailableApps("2018");
 
-            Assert.Equal("http://appstore.example/apps/SecondApp.msi", apps.FindApp(AppStoreServer.SecondGuid).InstallerUrl);
+            Assert.Equal("https://appstore.example/apps/SecondApp.msi", apps.FindApp(AppStoreServer.SecondGuid).InstallerUrl);
             Assert.Equal(AppStoreServer.FirstGuid, apps.FindAppByFeatureName("First").AppGUID);
             Assert.Null(AppStoreSource.GetAvailableApps("2019"));
         }
@@ -105,7 +111,7 @@ namespace Tools4Bim.Tests.MsiAppInstaller
             AppDescription second = apps.Apps.Single();
             Assert.Equal(AppStoreServer.SecondGuid, second.AppGUID);
             Assert.True(second.OnlyCommercial);
-            Assert.Equal("http://appstore.example/apps/SecondApp.msi", second.InstallerUrl);
+            Assert.Equal("https://appstore.example/apps/SecondApp.msi", second.InstallerUrl);
         }
     }
 }

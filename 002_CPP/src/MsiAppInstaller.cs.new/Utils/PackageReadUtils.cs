@@ -100,6 +100,7 @@ namespace Selnotia.MsiAppInstaller.Utils
             }
             catch (Exception exception)
             {
+                throw;
             }
 
             return result;
@@ -142,6 +143,7 @@ namespace Selnotia.MsiAppInstaller.Utils
                     }
                     catch (Exception exception)
                     {
+                        throw;
                     }
                     finally
                     {
@@ -151,6 +153,7 @@ namespace Selnotia.MsiAppInstaller.Utils
             }
             catch (Exception ex)
             {
+                throw;
             }
 
             return result;

@@ -183,19 +183,19 @@ namespace Selnotia.MsiAppInstaller.Controllers
         {
             try
             {
-                var baseRegisterKey = GetBaseRegisterKey(registryHive);
+                using (var baseRegisterKey = GetBaseRegisterKey(registryHive))
                 if (baseRegisterKey != null)
                 {
-                    var softwareKey = RetrieveCreateRegisterKey(baseRegisterKey, RegistyConstants.Software, writable, session);
+                    using (var softwareKey = RetrieveCreateRegisterKey(baseRegisterKey, RegistyConstants.Software, writable, session))
                     if (softwareKey != null)
                     {
-                        var vendorKey = RetrieveCreateRegisterKey(softwareKey, RegistyConstants.Owner, writable, session);
+                        using (var vendorKey = RetrieveCreateRegisterKey(softwareKey, RegistyConstants.Owner, writable, session))
                         if (vendorKey != null)
                         {
-                            var launcherKey = RetrieveCreateRegisterKey(vendorKey, RegistyConstants.LauncherName,writable, session);
+                            using (var launcherKey = RetrieveCreateRegisterKey(vendorKey, RegistyConstants.LauncherName,writable, session))
                             if (launcherKey != null)
                             {
-                                var versionKey = RetrieveCreateRegisterKey(launcherKey, AppInstallConstants.CurrentRevitVersion, writable, session);
+                                using (var versionKey = RetrieveCreateRegisterKey(launcherKey, AppInstallConstants.CurrentRevitVersion, writable, session))
                                 if (versionKey != null)
                                     return RetrieveCreateRegisterKey(versionKey, "Dock", writable, session);
                                 else

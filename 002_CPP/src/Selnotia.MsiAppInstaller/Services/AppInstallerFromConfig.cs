@@ -169,6 +169,7 @@ namespace Selnotia.MsiAppInstaller.Services
                     install.StartInfo.Verb = "runas";
                     install.Start();
                     install.WaitForExit();
+                    install.Dispose();
                     session?.Log("TOOlS4BIM DOCK : Extraction process completed");
 
                     if (!CollectionUtils.IsNullOrEmptyIList(apps))
@@ -200,7 +201,8 @@ namespace Selnotia.MsiAppInstaller.Services
                                                 string[] files = Directory.GetFiles(dir, appFilePath, SearchOption.AllDirectories);
                                                 if (files != null && files.Length > 0)
                                                 {
-                                                    appFilePath = appFilePath.Substring(2, appFilePath.Length - 2);
+                                                    if (appFilePath.StartsWith("./") || appFilePath.StartsWith(".\\"))
+                                                        appFilePath = appFilePath.Substring(2, appFilePath.Length - 2);
                                                     string addinFullPath = Path.Combine(dir, appFilePath);
 
                                                     session?.Log($"TOOlS4BIM DOCK : Reading app data: {addinFullPath}");
@@ -290,8 +292,9 @@ namespace Selnotia.MsiAppInstaller.Services
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                throw new InvalidOperationException($"{propertyName} of {fullPathtoMSi} could not be read: {ex.Message}", ex);
             }
 
             return output;
@@ -414,8 +417,9 @@ namespace Selnotia.MsiAppInstaller.Services
                                         downloadedApps.Add(downloadedApp);
                                     }
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
+                                    session?.Log($"ERROR TOOlS4BIM DOCK : App {app.AppName} download error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
                                 }
                             }
 
@@ -425,8 +429,9 @@ namespace Selnotia.MsiAppInstaller.Services
                             }
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        session?.Log($"ERROR TOOlS4BIM DOCK : Apps download error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
                     }
                 }
             }
@@ -454,7 +459,7 @@ namespace Selnotia.MsiAppInstaller.Services
                 {
                     try
                     {
-                        if (AppStoreSource.UseDefaultProxy && !Uri.Equals(WebRequest.DefaultWebProxy.GetProxy(new Uri(url)), url))
+                        if (AppStoreSource.UseDefaultProxy && !Uri.Equals(WebRequest.DefaultWebProxy.GetProxy(new Uri(url)), new Uri(url)))
                         {
                             WebProxy wp = new WebProxy(WebRequest.DefaultWebProxy.GetProxy(new Uri(url)), false);
                             wp.Credentials = CredentialCache.DefaultNetworkCredentials;
@@ -501,9 +506,10 @@ namespace Selnotia.MsiAppInstaller.Services
             {
                 if (_progress - args.ProgressPercentage < 0)
                 {
+                    int step = args.ProgressPercentage - _progress;
                     _progress = args.ProgressPercentage;
                     StatusMessage(_session, $"{_downloadedApp}... {args.ProgressPercentage}%");
-                    IncrementProgressBar(_session, 1);
+                    IncrementProgressBar(_session, step);
                 }
             }
             catch
@@ -528,7 +534,7 @@ namespace Selnotia.MsiAppInstaller.Services
                 {
                     try
                     {
-                        if (AppStoreSource.UseDefaultProxy && !Uri.Equals(WebRequest.DefaultWebProxy.GetProxy(new Uri(url)), url))
+                        if (AppStoreSource.UseDefaultProxy && !Uri.Equals(WebRequest.DefaultWebProxy.GetProxy(new Uri(url)), new Uri(url)))
                         {
                             WebProxy wp = new WebProxy(WebRequest.DefaultWebProxy.GetProxy(new Uri(url)), false);
                             wp.Credentials = CredentialCache.DefaultNetworkCredentials;

@@ -59,7 +59,7 @@ namespace Selnotia.MsiAppInstaller.Models
         public static AvailableApps GetAvailableApps(string revitVersion, string key, Session session)
         {
             AppStoreSource source = null;
-            string url = string.Format("http://api.appstore.example/v1/products/dock/autoinstall/{0}/{1}", revitVersion, key);
+            string url = string.Format("https://api.appstore.example/v1/products/dock/autoinstall/{0}/{1}", revitVersion, key);
             try
             {
                 session?.Log(string.Format("TOOlS4BIM DOCK : app search url {0}", url));
@@ -72,7 +72,10 @@ namespace Selnotia.MsiAppInstaller.Models
 
                 source = XmlSerializerUtils.DeserializeXml(result.OuterXml, typeof(AppStoreSource)) as AppStoreSource;
             }
-            catch { }
+            catch (Exception ex)
+            {
+                session?.Log($"ERROR TOOlS4BIM DOCK : App search error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
+            }
 
             return source?.AppsForRevit.Find((AvailableApps x) => x.RevitVersion == revitVersion);
         }
@@ -111,7 +114,7 @@ namespace Selnotia.MsiAppInstaller.Models
         public static AppStoreSource GetAppSourceFromFtp()
         {
             AppStoreSource source = null;
-            string storeUrlRp = "http://appstore.example/2014/t4rAppSourceNewDock.xml";
+            string storeUrlRp = "https://appstore.example/2014/t4rAppSourceNewDock.xml";
             try
             {
                 XmlDocument result = new XmlDocument();
@@ -129,7 +132,7 @@ namespace Selnotia.MsiAppInstaller.Models
         public static AppStoreSource GetAppSourceFromServer()
         {
             AppStoreSource source = null;
-            string storeUrl = "http://api.appstore.example/v1/products/dock/list";
+            string storeUrl = "https://api.appstore.example/v1/products/dock/list";
             try
             {
                 HttpWebResponse response = PostRequestAndGetResponse(storeUrl);
@@ -176,7 +179,7 @@ namespace Selnotia.MsiAppInstaller.Models
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(storeUrl);
             try
             {
-                if (UseDefaultProxy && !object.Equals(WebRequest.DefaultWebProxy.GetProxy(new Uri(storeUrl)), storeUrl))
+                if (UseDefaultProxy && !object.Equals(WebRequest.DefaultWebProxy.GetProxy(new Uri(storeUrl)), new Uri(storeUrl)))
                 {
                     WebProxy proxy = new WebProxy(WebRequest.DefaultWebProxy.GetProxy(new Uri(storeUrl)), false);
                     proxy.Credentials = CredentialCache.DefaultNetworkCredentials;

@@ -93,6 +93,9 @@ namespace Selnotia.MsiAppInstaller.Services
                 RegistryUtils.CreateUpdateValueKey(appGuidKey, "Description", app.Description);
 
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "ToolGroup", app.ToolGroup.ToString());
+
+            foreach (RegistryKey key in new[] { appGuidKey, revitVersionKey, appsKey, currentAppKey, ownerKey, softwareKey, baseKey })
+                key?.Dispose();
         }
 
         public static void SetAppVisibility(SmartRevitAppBase app)
@@ -143,6 +146,7 @@ namespace Selnotia.MsiAppInstaller.Services
                                         RegistryUtils.CreateUpdateValueKey(appOpenKey, "RevitToolbarIsVisible", "true");
                                     }
                                 }
+                                appOpenKey?.Dispose();
                             }
                             catch (Exception ex)
                             {
@@ -150,6 +154,7 @@ namespace Selnotia.MsiAppInstaller.Services
                             }
                         }
                     }
+                    pathToKeys.Dispose();
                 }
             }
             catch (Exception ex)
