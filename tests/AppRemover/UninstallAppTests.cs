@@ -40,6 +40,7 @@ namespace Tools4Bim.Tests.AppRemover
     {
       string _appFolder = Path.Combine(Root, "app");
       string _emptyRoot = WriteInfoAndRegistry(_appFolder);
+      Assert.False(new InstallInfo().Save(Path.Combine(Root, "missing")));
 
       RunAppRemover(_appFolder);
 

@@ -40,19 +40,19 @@ namespace Ac.Dock.AppRemover.Utils
     {
       string errorMessage = "";
       RegistryKey _retRegKey = null;
-      RegistryKey _baseKey = GetBaseRegisterKey(registryHive);
+      using (RegistryKey _baseKey = GetBaseRegisterKey(registryHive))
       if (_baseKey != null)
       {
-        RegistryKey softwareKey = RetrieveCreateRegisterKey(_baseKey, RegistyConstants.Software, createIfNotExist, ref errorMessage);
+        using (RegistryKey softwareKey = RetrieveCreateRegisterKey(_baseKey, RegistyConstants.Software, createIfNotExist, ref errorMessage))
         if (softwareKey != null)
         {
-          RegistryKey ownerKey = RetrieveCreateRegisterKey(softwareKey, RegistyConstants.Owner, createIfNotExist, ref errorMessage);
+          using (RegistryKey ownerKey = RetrieveCreateRegisterKey(softwareKey, RegistyConstants.Owner, createIfNotExist, ref errorMessage))
           if (ownerKey != null)
           {
-            RegistryKey smartRevitKey = RetrieveCreateRegisterKey(ownerKey, RegistyConstants.LauncherName, createIfNotExist, ref errorMessage);
+            using (RegistryKey smartRevitKey = RetrieveCreateRegisterKey(ownerKey, RegistyConstants.LauncherName, createIfNotExist, ref errorMessage))
             if (smartRevitKey != null)
             {
-              RegistryKey appsKey = RetrieveCreateRegisterKey(smartRevitKey, RegistyConstants.Apps, createIfNotExist, ref errorMessage);
+              using (RegistryKey appsKey = RetrieveCreateRegisterKey(smartRevitKey, RegistyConstants.Apps, createIfNotExist, ref errorMessage))
               if (appsKey != null)
               {
                 RegistryKey revitversionKey = RetrieveCreateRegisterKey(appsKey, revitVersion, createIfNotExist, ref errorMessage);
@@ -77,19 +77,19 @@ namespace Ac.Dock.AppRemover.Utils
     public static RegistryKey GetAppsRegistryKey(RegistryHive registryHive, string revitVersion, bool createIfNotExist, ref string errorMessage)
     {
       RegistryKey _retRegKey = null;
-      RegistryKey _baseKey = GetBaseRegisterKey(registryHive);
+      using (RegistryKey _baseKey = GetBaseRegisterKey(registryHive))
       if (_baseKey != null)
       {
-        RegistryKey softwareKey = RetrieveCreateRegisterKey(_baseKey, RegistyConstants.Software, createIfNotExist, ref errorMessage);
+        using (RegistryKey softwareKey = RetrieveCreateRegisterKey(_baseKey, RegistyConstants.Software, createIfNotExist, ref errorMessage))
         if (softwareKey != null)
         {
-          RegistryKey ownerKey = RetrieveCreateRegisterKey(softwareKey, RegistyConstants.Owner, createIfNotExist, ref errorMessage);
+          using (RegistryKey ownerKey = RetrieveCreateRegisterKey(softwareKey, RegistyConstants.Owner, createIfNotExist, ref errorMessage))
           if (ownerKey != null)
           {
-            RegistryKey smartRevitKey = RetrieveCreateRegisterKey(ownerKey, RegistyConstants.LauncherName, createIfNotExist, ref errorMessage);
+            using (RegistryKey smartRevitKey = RetrieveCreateRegisterKey(ownerKey, RegistyConstants.LauncherName, createIfNotExist, ref errorMessage))
             if (smartRevitKey != null)
             {
-              RegistryKey appsKey = RetrieveCreateRegisterKey(smartRevitKey, RegistyConstants.Apps, createIfNotExist, ref errorMessage);
+              using (RegistryKey appsKey = RetrieveCreateRegisterKey(smartRevitKey, RegistyConstants.Apps, createIfNotExist, ref errorMessage))
               if (appsKey != null)
               {
                 RegistryKey revitversionKey = RetrieveCreateRegisterKey(appsKey, revitVersion, createIfNotExist, ref errorMessage);

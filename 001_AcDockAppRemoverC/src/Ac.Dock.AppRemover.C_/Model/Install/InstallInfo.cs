@@ -53,6 +53,7 @@ namespace Ac.Dock.AppRemover.Model.Install
       {
         CommonMemLog.WriteLine(typeof(InstallInfo).ToString() + ".Save() error creating file.");
         CommonMemLog.WriteLine(ex.ToString());
+        return false;
       }
 
       return true;
@@ -125,7 +126,7 @@ namespace Ac.Dock.AppRemover.Model.Install
       foundInFolderPath = folderPath;
       InstallInfo _ret = Load(folderPath);
       int _count = 0;
-      while (_ret == null && _count < 7)
+      while (_ret == null && travelUp && _count < 7)
       {
         _count++;
         try

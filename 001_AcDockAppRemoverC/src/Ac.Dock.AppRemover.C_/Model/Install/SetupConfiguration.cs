@@ -86,7 +86,7 @@ namespace Ac.Dock.AppRemover.Model.Install
     public override string ToString()
     {
       return "Configuration(" +
-          "Languages = '" + Languages + "'" +
+          "Languages = '" + (Languages == null ? null : string.Join(",", Languages)) + "'" +
          ",LicenceAgreementFileName = '" + LicenceAgreementFileName + "'" +
          ",AllowComponentsOfTheSameVersionOnly = '" + AllowComponentsOfTheSameVersionOnly + "'" +
          ",AllowComponentsOfTheSameOrNewerVersionOnly = '" + AllowComponentsOfTheSameOrNewerVersionOnly + "'" +

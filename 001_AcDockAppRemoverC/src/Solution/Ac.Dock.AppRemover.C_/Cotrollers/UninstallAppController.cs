@@ -13,7 +13,7 @@ namespace Ac.Dock.AppRemover.Controllers
   public class UninstallAppController
   {
     public InstallInfo Info;
-    private string ErrorMessage;
+    public string ErrorMessage;
 
     /// <summary>
     /// consturctor
@@ -166,7 +166,8 @@ namespace Ac.Dock.AppRemover.Controllers
           string regKey = RegistyConstants.PathToKeys + "\\" + regSubKey;
           try
           {
-            if (_key.OpenSubKey(regKey) != null)
+            using (RegistryKey _openedKey = _key.OpenSubKey(regKey))
+            if (_openedKey != null)
             {
               _key.DeleteSubKeyTree(regKey);
               CommonMemLog.WriteLine(".DeleteRegistryInformation() deleted key '" + regKey + "'.");
@@ -194,7 +195,7 @@ namespace Ac.Dock.AppRemover.Controllers
           foreach (string rootKey in usedRootRegistryKeys)
           {
             rootSubKey = Path.Combine(rootSubKey, rootKey);
-            RegistryKey _openedRootKey = _key.OpenSubKey(rootSubKey, RegistryKeyPermissionCheck.ReadSubTree);
+            using (RegistryKey _openedRootKey = _key.OpenSubKey(rootSubKey, RegistryKeyPermissionCheck.ReadSubTree))
             if (_openedRootKey != null)
             {
               if (_openedRootKey.SubKeyCount == 0)
@@ -202,7 +203,8 @@ namespace Ac.Dock.AppRemover.Controllers
                 try
                 {
                   _key.DeleteSubKeyTree(rootSubKey);
-                  rootSubKey = _key.OpenSubKey(rootSubKey) == null ? "" : rootSubKey;
+                  using (RegistryKey _deletedKey = _key.OpenSubKey(rootSubKey))
+                  { rootSubKey = _deletedKey == null ? "" : rootSubKey; }
                   // Wthout RootKey break the loop
                   break;
                 }
@@ -268,7 +270,7 @@ namespace Ac.Dock.AppRemover.Controllers
                   string installfolder = Path.Combine(_alterVersionroot, revitVersion, appName);
                   if (Directory.Exists(installfolder))
                   {
-                    Directory.Delete(installfolder);
+                    Directory.Delete(installfolder, true);
                   }
                 }
                 else
