@@ -8,7 +8,7 @@ namespace Selnotia.MsiAppInstaller
         public static string FolderDockToolsAlternative = "Dock_Apps";
         public static string CurrentRevitVersion = "2018";
 
-        public static string GetRooFolderForInstall(bool installAppsInProgramData, Environment.SpecialFolderOption options = Environment.SpecialFolderOption.None)
+        public static string GetRootFolderForInstall(bool installAppsInProgramData, Environment.SpecialFolderOption options = Environment.SpecialFolderOption.None)
         {
             if (installAppsInProgramData)
             {

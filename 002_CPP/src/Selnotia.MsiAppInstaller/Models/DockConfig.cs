@@ -420,10 +420,10 @@ namespace Selnotia.MsiAppInstaller.Models
             session.Log($"TOOlS4BIM DOCK : Parsing installer key : {propertyId}");
             try
             {
-                var strStartOnRevitStartupVal = session[propertyId];
-                if (!string.IsNullOrWhiteSpace(strStartOnRevitStartupVal))
+                var strValue = session[propertyId];
+                if (!string.IsNullOrWhiteSpace(strValue))
                 {
-                    if (bool.TryParse(strStartOnRevitStartupVal, out boolResult))
+                    if (bool.TryParse(strValue, out boolResult))
                     {
                         session.Log($"TOOlS4BIM DOCK : {propertyId} key set to : {boolResult}");
                     }
@@ -445,10 +445,10 @@ namespace Selnotia.MsiAppInstaller.Models
             session.Log($"TOOlS4BIM DOCK : Parsing installer key : {propertyId}");
             try
             {
-                var strStartOnRevitStartupVal = session.CustomActionData[propertyId];
-                if (!string.IsNullOrWhiteSpace(strStartOnRevitStartupVal))
+                var strValue = session.CustomActionData[propertyId];
+                if (!string.IsNullOrWhiteSpace(strValue))
                 {
-                    if (bool.TryParse(strStartOnRevitStartupVal, out boolResult))
+                    if (bool.TryParse(strValue, out boolResult))
                     {
                         session.Log($"TOOlS4BIM DOCK : {propertyId} key set to : {boolResult}");
                     }

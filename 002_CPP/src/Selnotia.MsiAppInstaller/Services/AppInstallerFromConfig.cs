@@ -138,19 +138,19 @@ namespace Selnotia.MsiAppInstaller.Services
                         }
                         string appVersion = GetProductVersion(app.FinalLocation);
 
-                        string roo = Path.Combine(AppInstallConstants.GetRooFolderForInstall(installAppsInProgramData, Environment.SpecialFolderOption.None), AppInstallConstants.FolderDockTools, AppInstallConstants.CurrentRevitVersion, appName, appVersion);
+                        string installFolder = Path.Combine(AppInstallConstants.GetRootFolderForInstall(installAppsInProgramData, Environment.SpecialFolderOption.None), AppInstallConstants.FolderDockTools, AppInstallConstants.CurrentRevitVersion, appName, appVersion);
 
-                        session?.Log($"TOOlS4BIM DOCK : Adding app install path {roo}");
+                        session?.Log($"TOOlS4BIM DOCK : Adding app install path {installFolder}");
                         if (string.IsNullOrWhiteSpace(param))
                         {
-                            param = "\"" + app.FinalLocation + "\" \"" + roo + "\"";
+                            param = "\"" + app.FinalLocation + "\" \"" + installFolder + "\"";
                         }
                         else
                         {
-                            param = param + " \"" + app.FinalLocation + "\" \"" + roo + "\"";
+                            param = param + " \"" + app.FinalLocation + "\" \"" + installFolder + "\"";
                         }
 
-                        apps.Add(new Tuple<App, string>(app, roo));
+                        apps.Add(new Tuple<App, string>(app, installFolder));
                     }
                     catch (Exception ex)
                     {

@@ -17,12 +17,12 @@ namespace Selnotia.MsiAppInstaller.Utils
             {
                 if (File.Exists(fullPathToMainDll))
                 {
-                    string pacakgeLocation = "";
-                    Package package = Load(fullPathToMainDll, out pacakgeLocation);
+                    string packageLocation = "";
+                    Package package = Load(fullPathToMainDll, out packageLocation);
 
                     if (package != null)
                     {
-                        result = ReadApp(package, pacakgeLocation, fullPathToMainDll);
+                        result = ReadApp(package, packageLocation, fullPathToMainDll);
                     }
                     else if (session != null)
                     {
@@ -38,7 +38,7 @@ namespace Selnotia.MsiAppInstaller.Utils
             return result;
         }
 
-        private static SmartRevitAppBase ReadApp(Package package, string pacakgeLocation, string fullPathToAddinDll)
+        private static SmartRevitAppBase ReadApp(Package package, string packageLocation, string fullPathToAddinDll)
         {
             SmartRevitAppBase result = null;
 
