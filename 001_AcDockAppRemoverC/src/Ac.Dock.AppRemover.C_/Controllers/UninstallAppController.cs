@@ -27,8 +27,7 @@ namespace Ac.Dock.AppRemover.Controllers
     /// </summary>
     public UninstallAppController(string pathToUninstallInfo, string installedAppVersionFolder)
     {
-      string uselessParam = "";
-      Info = InstallInfo.Load(pathToUninstallInfo, true, out uselessParam);
+      Info = InstallInfo.Load(pathToUninstallInfo, true, out _);
       if (Info == null && !string.IsNullOrWhiteSpace(installedAppVersionFolder))
       {
         Info = InstallInfo.LookupForInfo(installedAppVersionFolder);

@@ -304,8 +304,7 @@ namespace Selnotia.MsiAppInstaller.Controllers
             try
             {
                 var key = BaseKey.OpenSubKey(KeyName, writable);
-                var keyisNull = key != null;
-                session?.Log($"TOOlS4BIM DOCK : Registry key {KeyName} was found : {keyisNull}");
+                session?.Log($"TOOlS4BIM DOCK : Registry key {KeyName} was found : {key != null}");
 
                 if (key != null)
                     return key;

@@ -338,17 +338,17 @@ namespace Selnotia.MsiAppInstaller.Services
 
                         if (!CollectionUtils.IsNullOrEmptyIList(shownApps.Apps) && shownApps.Apps.All(x => !string.IsNullOrWhiteSpace(x.InstallerUrl)))
                         {
-                            session.Log(string.Format("TOOlS4BIM DOCK : Apps download start"));
+                            session.Log("TOOlS4BIM DOCK : Apps download start");
                             DownloadAndInstallApps(shownApps.Apps, session);
                         }
                         else
                         {
-                            session.Log(string.Format("TOOlS4BIM DOCK : No apps were found"));
+                            session.Log("TOOlS4BIM DOCK : No apps were found");
                         }
                     }
                     else
                     {
-                        session.Log(string.Format("TOOlS4BIM DOCK : No key found in installer name"));
+                        session.Log("TOOlS4BIM DOCK : No key found in installer name");
                     }
                 }
             }

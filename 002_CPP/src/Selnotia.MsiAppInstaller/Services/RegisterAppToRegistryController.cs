@@ -46,7 +46,7 @@ namespace Selnotia.MsiAppInstaller.Services
             installInfo.UsedRootRegistryKeys.Add(RegistyConstants.LauncherName);
             installInfo.UsedRootRegistryKeys.Add(RegistyConstants.Apps);
             installInfo.UsedRootRegistryKeys.Add(AppInstallConstants.CurrentRevitVersion);
-            installInfo.AddedRegistryKeys.Add(app.AppGUID.ToString());
+            installInfo.AddedRegistryKeys.Add(app.AppGUID);
             installInfo.Save(error);
         }
 
@@ -68,18 +68,18 @@ namespace Selnotia.MsiAppInstaller.Services
             RegistryKey currentAppKey = RegistryUtils.RetrieveCreateRegisterKey(ownerKey, RegistyConstants.LauncherName, true, ref error);
             RegistryKey appsKey = RegistryUtils.RetrieveCreateRegisterKey(currentAppKey, RegistyConstants.Apps, true, ref error);
             RegistryKey revitVersionKey = RegistryUtils.RetrieveCreateRegisterKey(appsKey, app.RevitVersion, true, ref error);
-            RegistryKey appGuidKey = RegistryUtils.RetrieveCreateRegisterKey(revitVersionKey, app.AppGUID.ToString(), true, ref error);
+            RegistryKey appGuidKey = RegistryUtils.RetrieveCreateRegisterKey(revitVersionKey, app.AppGUID, true, ref error);
 
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "AppName", app.AppName);
-            RegistryUtils.CreateUpdateValueKey(appGuidKey, "Version", app.Version.ToString());
-            RegistryUtils.CreateUpdateValueKey(appGuidKey, "Status", app.Status.ToString());
+            RegistryUtils.CreateUpdateValueKey(appGuidKey, "Version", app.Version);
+            RegistryUtils.CreateUpdateValueKey(appGuidKey, "Status", app.Status);
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "AppCommerceType", app.AppCommerceType.ToString());
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "AppConfiguration", app.AppConfigLocation);
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "AssemblyName", app.AssemblyName);
 
             if (app.Groups != null)
             {
-                RegistryUtils.CreateUpdateValueKey(appGuidKey, "Groups", app.Groups.ToString());
+                RegistryUtils.CreateUpdateValueKey(appGuidKey, "Groups", app.Groups);
             }
 
             RegistryUtils.CreateUpdateValueKey(appGuidKey, "IsVisibleInAppWindow", app.IsVisibleInAppWindow.ToString());
@@ -109,7 +109,7 @@ namespace Selnotia.MsiAppInstaller.Services
 
         private static RegistryKey GetAppRegistryKey(SmartRevitAppBase app)
         {
-            return RegistryUtils.GetAppRegistryKey(RegistryHive.CurrentUser, app.RevitVersion, app.AppGUID.ToString(), true);
+            return RegistryUtils.GetAppRegistryKey(RegistryHive.CurrentUser, app.RevitVersion, app.AppGUID, true);
         }
 
         public static void SetVisibleInFavoritesAndRibbonMenu(Session session, List<App> visibleToolsInFavorites, List<App> visibleToolsInRevitRibbonMenu)
